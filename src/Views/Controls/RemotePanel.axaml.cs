@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+
+namespace StageFlow.Views.Controls;
+
+public partial class RemotePanel : UserControl
+{
+    /// <summary>
+    /// Sets no DataContext; bindings resolve against the one inherited from the parent.
+    /// </summary>
+    public RemotePanel()
+    {
+        InitializeComponent();
+    }
+}
