@@ -53,9 +53,10 @@ public static class VideoPlaybackService
                 };
                 Sessions[video.Id] = session;
                 // Handlers capture the id and look the session up again under Gate, because these
-                // events can fire outside any lock.
-                session.EditorPlayer.EndReached += (_, _) => HandleEnd(video.Id);
-                session.PresentationPlayer.EndReached += (_, _) => HandleEnd(video.Id);
+                // events can fire outside any lock. The end is handled off LibVLC's event thread,
+                // where calling back into the player would deadlock.
+                session.EditorPlayer.EndReached += (_, _) => ThreadPool.QueueUserWorkItem(_ => HandleEnd(video.Id));
+                session.PresentationPlayer.EndReached += (_, _) => ThreadPool.QueueUserWorkItem(_ => HandleEnd(video.Id));
                 session.EditorPlayer.Playing += (_, _) => ReapplyVolume(video.Id);
                 session.PresentationPlayer.Playing += (_, _) => ReapplyVolume(video.Id);
             }
@@ -444,7 +445,9 @@ public static class VideoPlaybackService
     {
         try
         {
-            // Skipping a player that is already playing means repeated calls never restart it.
+            // Skipping a player that is already playing means repeated calls never restart it. A
+            // player at its end plays again only after a stop, from the start.
+            if (player.State == VLCState.Ended) player.Stop();
             if (!player.IsPlaying) player.Play();
         }
         catch (Exception ex)

@@ -11,6 +11,9 @@ public partial class PropertiesPanel : UserControl {
 
     public PropertiesPanel() {
         InitializeComponent();
+        // The slider's thumb handles the pointer itself, so the seek handlers take handled events too.
+        VideoProgressSlider.AddHandler(PointerPressedEvent, VideoSeek_PointerPressed, handledEventsToo: true);
+        VideoProgressSlider.AddHandler(PointerReleasedEvent, VideoSeek_PointerReleased, handledEventsToo: true);
     }
 
     /// <summary>
@@ -30,7 +33,7 @@ public partial class PropertiesPanel : UserControl {
         if (DataContext is not EditorViewModel viewModel) return;
         if (viewModel.SelectedElement is not VideoElement video) return;
 
-        VideoPlaybackService.Stop(video.Id, showFirstFrame: true);
+        VideoPlaybackService.Stop(video.Id, resetPosition: true);
         viewModel.RefreshVideoPlaybackStateForControls();
     }
 
