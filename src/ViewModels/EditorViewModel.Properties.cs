@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Avalonia.Layout;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -89,20 +90,24 @@ public partial class EditorViewModel
     /// Changes the selected text element; a run setter also changes each formatted run, so the
     /// whole text shows the change.
     /// </summary>
-    private void EditText(Action<TextElement> edit, Action<TextRun>? editRun = null) => Edit<TextElement>(text =>
+    private void EditText(Action<TextElement> edit, Action<TextRun>? editRun = null,
+        [CallerMemberName] string? property = null) => Edit<TextElement>(text =>
     {
         edit(text);
         if (editRun is null) return;
         text.TextRuns.ForEach(editRun);
         text.TextRuns = [.. text.TextRuns];
-    });
+    }, property);
 
     /// <summary>
-    /// Changes the selected element when it is of the given type; otherwise does nothing.
+    /// Changes the selected element when it is of the given type, then tells the views that show
+    /// the calling property; otherwise does nothing.
     /// </summary>
-    private void Edit<T>(Action<T> edit) where T : SlideElement
+    private void Edit<T>(Action<T> edit, [CallerMemberName] string? property = null) where T : SlideElement
     {
-        if (SelectedElement is T element) edit(element);
+        if (SelectedElement is not T element) return;
+        edit(element);
+        OnPropertyChanged(property);
     }
 
     public double SelectedX
@@ -161,6 +166,11 @@ public partial class EditorViewModel
     public double SelectedTransitionDuration
     {
         get => SelectedSlide?.Transition.Duration ?? 0;
-        set { if (SelectedSlide is { } slide) slide.Transition.Duration = value; }
+        set
+        {
+            if (SelectedSlide is not { } slide) return;
+            slide.Transition.Duration = value;
+            OnPropertyChanged();
+        }
     }
 }

@@ -63,10 +63,13 @@ public class CanvasTests
     {
         var text = GraceText();
         var viewModel = WithSlides(text);
+        var changed = new List<string?>();
+        viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
         (viewModel.SelectedX, viewModel.SelectedY, viewModel.SelectedWidth, viewModel.SelectedHeight) = (10, 20, 300, 200);
         (viewModel.SelectedRotation, viewModel.SelectedOpacity) = (45, 0.5);
         Assert.Equal((10d, 20d, 300d, 200d, 45d, 0.5), (text.X, text.Y, text.Width, text.Height, text.Rotation, text.Opacity));
+        Assert.Contains(nameof(EditorViewModel.SelectedOpacity), changed);
 
         viewModel.DeleteSelectedCommand.Execute(null);
 
