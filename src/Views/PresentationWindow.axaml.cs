@@ -55,6 +55,7 @@ public partial class PresentationWindow : Window
             Stage.Children.Add(incoming);
             await _transitions.PlayAsync(_current, incoming, incoming.Slide?.Transition ?? new TransitionSettings());
             Stage.Children.Remove(_current);
+            // The dropped view stops following its slide's elements.
             _current.Slide = null;
             _current = incoming;
             VideoPlaybackService.StopExcept(_current.Slide?.Elements.OfType<VideoElement>().Select(video => video.Id) ?? []);
