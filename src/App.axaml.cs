@@ -14,7 +14,8 @@ public partial class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
-        // Finds the system's libvlc before VideoPlaybackService makes its LibVLC instance.
+        // Readies libvlc (X threads on Linux, the version check) before VideoPlaybackService makes
+        // its LibVLC instance.
         Core.Initialize();
     }
 
