@@ -53,12 +53,13 @@ public static class VideoPlaybackService
                 };
                 Sessions[video.Id] = session;
                 // Handlers capture the id and look the session up again under Gate, because these
-                // events can fire outside any lock. The end is handled off LibVLC's event thread,
-                // where calling back into the player would deadlock.
+                // events can fire outside any lock. They are handled off LibVLC's event thread:
+                // calling back into the player there, or waiting there for Gate while its holder
+                // calls into that player, would deadlock.
                 session.EditorPlayer.EndReached += (_, _) => ThreadPool.QueueUserWorkItem(_ => HandleEnd(video.Id));
                 session.PresentationPlayer.EndReached += (_, _) => ThreadPool.QueueUserWorkItem(_ => HandleEnd(video.Id));
-                session.EditorPlayer.Playing += (_, _) => ReapplyVolume(video.Id);
-                session.PresentationPlayer.Playing += (_, _) => ReapplyVolume(video.Id);
+                session.EditorPlayer.Playing += (_, _) => ThreadPool.QueueUserWorkItem(_ => ReapplyVolume(video.Id));
+                session.PresentationPlayer.Playing += (_, _) => ThreadPool.QueueUserWorkItem(_ => ReapplyVolume(video.Id));
             }
             // Loop, volume and mute are refreshed on every call, including when an existing
             // session is reused.
@@ -435,9 +436,11 @@ public static class VideoPlaybackService
 
     private static MediaPlayer CreatePlayer(string path)
     {
+        // The player keeps its own reference to the media, so this one is released here.
+        using var media = new Media(LibVlc, path, FromType.FromPath);
         return new MediaPlayer(LibVlc)
         {
-            Media = new Media(LibVlc, path, FromType.FromPath)
+            Media = media
         };
     }
 

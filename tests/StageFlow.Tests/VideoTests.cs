@@ -57,6 +57,24 @@ public class VideoTests
     }
 
     [AvaloniaFact]
+    public void WithTheAudienceWindowOpen_AStopRightAfterPlay_DoesNotHang()
+    {
+        var (viewModel, video) = ShowVideo();
+        var audience = new PresentationWindow(viewModel);
+        audience.Show();
+
+        // Each player reports that it plays while Stop, or the other player's report, holds the service.
+        for (var i = 0; i < 3; i++)
+        {
+            VideoPlaybackService.Toggle(video.Id);
+            VideoPlaybackService.Stop(video.Id);
+        }
+
+        Assert.False(VideoPlaybackService.IsPlaying(video.Id));
+        audience.Close();
+    }
+
+    [AvaloniaFact]
     public async Task VolumeAndMute_ReachOnlyTheAudioOwnersPlayer()
     {
         var (viewModel, video) = ShowVideo();
