@@ -1,11 +1,9 @@
-using CommunityToolkit.Mvvm.ComponentModel;
-
 namespace StageFlow.Models;
 
 /// <summary>
 /// A video file on a slide; Id keys its players in VideoPlaybackService.
 /// </summary>
-public sealed partial class VideoElement : SlideElement
+public sealed class VideoElement : SlideElement
 {
     public Guid Id { get; } = Guid.NewGuid();
     public string Source { get; init; } = string.Empty;

@@ -1,6 +1,4 @@
 using Avalonia.Controls;
-using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 
 namespace StageFlow.Views.Controls;
 

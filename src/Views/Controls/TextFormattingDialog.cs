@@ -1,15 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
-
+using System.Globalization;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-
-using System.Globalization;
-using System.Linq;
-
+using Avalonia.Threading;
 using StageFlow.Models;
 
 namespace StageFlow.Views.Controls;
@@ -82,9 +76,9 @@ internal static class TextFormattingDialog
 
         // The read is posted to the dispatcher so it runs after the TextBox has updated its
         // selection for this pointer or key event.
-        editor.PointerMoved += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(RememberSelection);
-        editor.PointerReleased += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(RememberSelection);
-        editor.KeyUp += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(RememberSelection);
+        editor.PointerMoved += (_, _) => Dispatcher.UIThread.Post(RememberSelection);
+        editor.PointerReleased += (_, _) => Dispatcher.UIThread.Post(RememberSelection);
+        editor.KeyUp += (_, _) => Dispatcher.UIThread.Post(RememberSelection);
         editor.LostFocus += (_, _) => RememberSelection();
         editor.PropertyChanged += (_, e) =>
         {
