@@ -24,10 +24,7 @@ public sealed class TransitionService
 
         // Durations below 50 ms are raised to 0.05 s, so zero or negative settings still animate
         // briefly.
-        var duration = TimeSpan.FromSeconds(
-            Math.Max(
-                0.05,
-                settings.Duration));
+        var duration = TimeSpan.FromSeconds(Math.Max(0.05, settings.Duration));
 
         // Show the incoming control before animating so both are visible during the transition.
         incoming.IsVisible = true;
@@ -215,21 +212,15 @@ public sealed class TransitionService
 
         // Example: SlideLeft on a 1920-wide panel gives offsetX -1920, so the incoming control
         // starts one panel width to the left and moves to 0.
-        var offsetX =
-            directionX * width;
+        var offsetX = directionX * width;
 
-        var offsetY =
-            directionY * height;
+        var offsetY = directionY * height;
 
-        var transform =
-            new TranslateTransform
-            {
-                X = offsetX,
-                Y = offsetY
-            };
-
-        incoming.RenderTransform =
-            transform;
+        incoming.RenderTransform = new TranslateTransform
+        {
+            X = offsetX,
+            Y = offsetY
+        };
 
         incoming.IsVisible = true;
 
