@@ -43,9 +43,9 @@ public partial class EditorViewModel
         set => EditText(text => text.Text = value);
     }
 
-    private IReadOnlyList<string>? availableFonts;
+    private IReadOnlyList<string>? _availableFonts;
     public IReadOnlyList<string> AvailableFonts =>
-        availableFonts ??= FontManager.Current.SystemFonts.Select(font => font.Name).Order().ToList();
+        _availableFonts ??= FontManager.Current.SystemFonts.Select(font => font.Name).Order().ToList();
 
     public string? SelectedFontFamily
     {

@@ -61,8 +61,8 @@ internal static class TextFormattingDialog
         int rememberedSelectionLength = 0;
 
         // Do not rely only on TextBox.SelectionStart/End: the focus-loss event can occur
-        // before DoClick reads those values. We trace the last non-empty selection directly
-        // from Avalonia pointer/keyboard events and use it as a saved position when needed.
+        // before ApplyToSelection reads those values. We trace the last non-empty selection
+        // directly from Avalonia pointer/keyboard events and use it as a saved position when needed.
         void RememberSelection()
         {
             var start = Math.Min(editor.SelectionStart, editor.SelectionEnd);
@@ -88,7 +88,7 @@ internal static class TextFormattingDialog
             }
         };
 
-        void DoClick(Action<TextRun> apply)
+        void ApplyToSelection(Action<TextRun> apply)
         {
             // The live selection wins. The remembered range is used only when the editor's
             // selection is already collapsed.
@@ -120,9 +120,9 @@ internal static class TextFormattingDialog
         var boldButton = new Button { Content = "B", FontWeight = FontWeight.Bold, Focusable = false };
         // The toggle runs per character. In a selection that is partly bold, each character flips,
         // so the range does not become uniformly bold.
-        boldButton.Click += (_, _) => DoClick(run => run.IsBold = !run.IsBold);
+        boldButton.Click += (_, _) => ApplyToSelection(run => run.IsBold = !run.IsBold);
         var italicButton = new Button { Content = "I", FontStyle = FontStyle.Italic, Focusable = false };
-        italicButton.Click += (_, _) => DoClick(run => run.IsItalic = !run.IsItalic);
+        italicButton.Click += (_, _) => ApplyToSelection(run => run.IsItalic = !run.IsItalic);
         var sizeButton = new Button { Content = "Appliquer la taille", Focusable = false };
         sizeButton.Click += (_, _) =>
         {
@@ -131,7 +131,7 @@ internal static class TextFormattingDialog
             // touched.
             if (double.TryParse(sizeBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var size) && size >= 8 && size <= 300)
             {
-                DoClick(run => run.FontSize = size);
+                ApplyToSelection(run => run.FontSize = size);
             }
             else
             {
@@ -139,7 +139,7 @@ internal static class TextFormattingDialog
             }
         };
         var colorButton = new Button { Content = "Appliquer la couleur", Focusable = false };
-        colorButton.Click += (_, _) => DoClick(run => run.Color = selectedColor.ToString());
+        colorButton.Click += (_, _) => ApplyToSelection(run => run.Color = selectedColor.ToString());
 
         var toolbar = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         toolbar.Children.Add(boldButton);
