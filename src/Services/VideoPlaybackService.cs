@@ -85,7 +85,7 @@ public static class VideoPlaybackService
             // A surface that is not ready, or a session held by Pause, Stop or a non-looping end,
             // never starts playback here.
             if (!ready || session.PlaybackHeld) return;
-            var ownerPlayer = presentation
+            var joiningPlayer = presentation
                 ? session.PresentationPlayer
                 : session.EditorPlayer;
             var otherPlayer = presentation
@@ -97,9 +97,9 @@ public static class VideoPlaybackService
                 {
                     // A surface joining a playing video seeks to the other player's time, unless
                     // it is the audio owner and is already playing.
-                    if (session.AudioOwnerPresentation != presentation || !ownerPlayer.IsPlaying)
-                        ownerPlayer.Time = Math.Max(0, otherPlayer.Time);
-                    TryPlay(ownerPlayer);
+                    if (session.AudioOwnerPresentation != presentation || !joiningPlayer.IsPlaying)
+                        joiningPlayer.Time = Math.Max(0, otherPlayer.Time);
+                    TryPlay(joiningPlayer);
                 }
                 else if (autoPlay)
                 {
